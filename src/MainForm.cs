@@ -595,8 +595,8 @@ namespace ZenvoVan
         {
             // 0x1501 sets the grey hint text on a Windows edit control; it needs a real window
             // handle, so it is sent once the handle exists. It is sent again whenever the handle
-            // is recreated.
-            t.HandleCreated += (s, e) => SendMessage(t.Handle, 0x1501, new IntPtr(1), cue);
+            // is recreated. Like the logo, the hint is cosmetic: where user32 is missing it is skipped.
+            t.HandleCreated += (s, e) => { try { SendMessage(t.Handle, 0x1501, new IntPtr(1), cue); } catch { } };
         }
 
         private static Button Buton(string text, Color fundal, Color text2, int w)

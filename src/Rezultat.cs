@@ -6,6 +6,11 @@ using Microsoft.Win32;
 
 namespace ZenvoVan {
     /// <summary>
+    /// The state of one check; Raport.Insigna shows any value but the first four as Info.
+    /// </summary>
+    public enum Stare { OK, ATENTIE, RISC, ADMIN, INFO }
+
+    /// <summary>
     /// One diagnostic check result; Masurat defaults to true, so only unmeasured results set it.
     /// </summary>
     public sealed class Rezultat {
