@@ -201,13 +201,13 @@ namespace ZenvoVan
             {
                 string cheie = m.Groups[1].Value, val = m.Groups[2].Value;
                 if (cheie == "SSID" && ssid == null) ssid = val;
-                else if (ssid != null && autentificare == null && Regex.IsMatch(cheie, "^(Authentication|Autentificare)$")) autentificare = val;
+                else if (ssid != null && autentificare == null && cheie == "Authentication") autentificare = val;
             }
             if (string.IsNullOrEmpty(ssid))
                 Seteaza(r, Stare.INFO, "Calculatorul nu este conectat acum la o rețea Wi-Fi.");
             else if (Regex.IsMatch(autentificare ?? "", "WPA2|WPA3", RegexOptions.IgnoreCase))
                 Seteaza(r, Stare.OK, $"Rețeaua Wi-Fi „{ssid}” este protejată ({autentificare}).");
-            else if (Regex.IsMatch(autentificare ?? "", "Open|WEP|Deschis", RegexOptions.IgnoreCase))
+            else if (Regex.IsMatch(autentificare ?? "", "Open|WEP", RegexOptions.IgnoreCase))
                 Seteaza(r, Stare.RISC, $"Rețeaua Wi-Fi „{ssid}” este deschisă sau folosește WEP ({autentificare}); oricine din " +
                                        "apropiere poate vedea traficul. Setează WPA2 sau WPA3 pe router.");
             else
