@@ -323,7 +323,7 @@ namespace ZenvoVan
                     : (code == 525 || code == 526) ? "tls"                       // Cloudflare: certificat invalid la origine
                     : ((code >= 400 && code < 500) || code == 503 || code == 511) ? "refused" // blocat (WAF, protecție anti-roboți)
                     : "dead";
-                // The response is kept undisposed, because Web later reads its headers from Msg.
+                // The response is kept open, because Web later reads its headers from Msg and then disposes it.
                 return new WebResp { Kind = kind, Status = code, Final = r.RequestMessage.RequestUri, Msg = r };
             }
             catch (HttpRequestException ex) when (ex.InnerException is WebException we && (
@@ -345,8 +345,9 @@ namespace ZenvoVan
                 try { r = await WebManual.GetAsync(url, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false); }
                 catch { return null; }
                 int code = (int)r.StatusCode;
-                if (code >= 200 && code < 300) return false;              // merge efectiv pe HTTP simplu
+                if (code >= 200 && code < 300) { r.Dispose(); return false; } // merge efectiv pe HTTP simplu
                 var loc = r.Headers.Location;
+                r.Dispose();
                 // Anything that is neither a success nor a redirect with a Location header returns
                 // null, so blocked or failing HTTP is left out of the result instead of being
                 // counted as a warning.
@@ -391,8 +392,8 @@ namespace ZenvoVan
                     // Only a direct 2xx on plain HTTP counts; redirects are not followed here.
                     // This decides whether the item costs 10 points or is informational with Max
                     // 0.
-                    try { int c = (int)(await WebManual.GetAsync("http://" + d + "/", HttpCompletionOption.ResponseHeadersRead)).StatusCode;
-                        plainOk = c >= 200 && c < 300; } catch { }
+                    try { using (var p = await WebManual.GetAsync("http://" + d + "/", HttpCompletionOption.ResponseHeadersRead)) { int c = (int)p.StatusCode;
+                        plainOk = c >= 200 && c < 300; } } catch { }
                     if (plainOk) o.Add(It("https", "web", "bad", 0, 10, "Site-ul merge doar necriptat (HTTP)",
                         "Site-ul răspunde pe http://, dar nu și pe https://. Tot ce scrie un vizitator poate fi citit pe drum.",
                         "Instalați un certificat HTTPS și redirecționați tot traficul spre https://."));
@@ -400,6 +401,7 @@ namespace ZenvoVan
                         "Fie domeniul nu are site, fie site-ul nu a răspuns la timp. Nota ține cont doar de ce am putut verifica.",
                         "Dacă aveți site, încercați din nou peste câteva minute."));
                 }
+                foreach (var x in results) x.Msg?.Dispose();
                 return o;
             }
 
@@ -421,6 +423,7 @@ namespace ZenvoVan
                 o.Add(It("blocked", "web", "info", 0, 0, "Site-ul a refuzat verificarea automată",
                     string.Format("Site-ul a răspuns cu codul {0} în loc de pagină (de obicei o protecție împotriva roboților), așa că nu am putut citi setările de protecție ale paginii. Nota ține cont doar de ce am putut verifica.", res.Status),
                     "Nu e nimic de reparat aici. Setările de protecție ale site-ului se pot verifica manual."));
+                foreach (var x in results) x.Msg?.Dispose();
                 return o;
             }
 
@@ -487,6 +490,7 @@ namespace ZenvoVan
                         "Ascundeți antetele Server / X-Powered-By.",
                         string.Join(" · ", new[] { srv, powered }.Where(s => s != ""))));
 
+            foreach (var x in results) x.Msg?.Dispose();
             return o;
         }
 
