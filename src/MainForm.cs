@@ -599,7 +599,7 @@ namespace ZenvoVan
             t.HandleCreated += (s, e) => { try { SendMessage(t.Handle, 0x1501, new IntPtr(1), cue); } catch { } };
         }
 
-        private static Button Buton(string text, Color fundal, Color text2, int w)
+        private static Button Buton(string text, Color fundal, Color culoareText, int w)
         {
             Button b = new Button
             {
@@ -608,7 +608,7 @@ namespace ZenvoVan
                 Height = 40,
                 FlatStyle = FlatStyle.Flat,
                 BackColor = fundal,
-                ForeColor = text2,
+                ForeColor = culoareText,
                 Font = new Font("Segoe UI Semibold", 10),
                 Cursor = Cursors.Hand,
                 UseVisualStyleBackColor = false,
